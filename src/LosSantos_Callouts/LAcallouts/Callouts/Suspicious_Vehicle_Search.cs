@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using Rage;
+using LSPD_First_Response;
 using LSPD_First_Response.Mod.API;
 using LSPD_First_Response.Mod.Callouts;
 using LSPD_First_Response.Engine.Scripting.Entities;
