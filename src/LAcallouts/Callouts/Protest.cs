@@ -326,8 +326,6 @@ namespace LAcallouts.Callouts
                 _rioters.Add(p);
             }
 
-            foreach(Ped p in _rioters) _crowd.Remove(p);
-
             foreach(Ped o in _officers)
             {
                 if(o == null || !o.Exists() || o.IsDead) continue;
