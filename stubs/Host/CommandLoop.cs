@@ -62,10 +62,11 @@ namespace Host
             {
                 return;
             }
-            string rest = line.Trim().Substring(words[0].Length).Trim();
+            string command = words[0].ToLowerInvariant();
+            string rest = line.Trim().Substring(command.Length).Trim();
             try
             {
-                switch (words[0].ToLowerInvariant())
+                switch (command)
                 {
                     case "duty":
                         if (rest != "on" && rest != "off")
@@ -115,7 +116,7 @@ namespace Host
                         {
                             Say("no ped " + rest);
                         }
-                        else if (words[0] == "arrest")
+                        else if (command == "arrest")
                         {
                             Functions.ArrestPed(ped);
                             Say("the player arrested " + ped);
@@ -127,8 +128,9 @@ namespace Host
                         }
                         break;
                     case "aim":
-                        Game.LocalPlayer.AimTarget = rest.Length == 0 ? null : Object(rest) as Entity;
-                        Say(Game.LocalPlayer.AimTarget == null ? "the player aims at nothing" : "the player aims at " + Game.LocalPlayer.AimTarget);
+                        Game.LocalPlayer.AimTarget = Object(rest) as Entity;
+                        Say(Game.LocalPlayer.AimTarget != null ? "the player aims at " + Game.LocalPlayer.AimTarget
+                            : rest.Length > 0 ? "no entity " + rest : "the player aims at nothing");
                         break;
                     case "press":
                         int control;
@@ -148,7 +150,7 @@ namespace Host
                         CheckEnded();
                         break;
                     default:
-                        Say("unknown command: " + words[0]);
+                        Say("unknown command: " + command);
                         break;
                 }
             }
@@ -303,7 +305,7 @@ namespace Host
         private static WorldObject Object(string word)
         {
             int number;
-            return Number(word, out number) ? World.GetObject(number) : null;
+            return int.TryParse(word, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) ? World.GetObject(number) : null;
         }
 
         private static bool Number(string word, out int number)

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -12,7 +11,7 @@ namespace LAcallouts.Tests
     // Each callout from start to its end, through stubs/Host, as a player would take it.
     public class CalloutTests
     {
-        private static readonly string FightingThePlayer = "FightAgainst(Ped #1 PLAYER_ZERO)";
+        private const string FightingThePlayer = "FightAgainst(Ped #1 PLAYER_ZERO)";
 
         [Fact]
         public void ActiveShooterFightsANearbyPlayerOnceHisTaskEnds()

@@ -1,4 +1,3 @@
-using Rage;
 using Xunit;
 
 namespace LAcallouts.Tests
