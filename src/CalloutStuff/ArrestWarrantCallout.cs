@@ -109,7 +109,7 @@ namespace LAcallouts.Callouts
             suspectPersona.Forename = firstName;
             suspectPersona.Surname = lastName;
             suspectPersona.Gender = _suspect.IsFemale ? LSPD_First_Response.Gender.Female : LSPD_First_Response.Gender.Male;
-            suspectPersona.Birthday = new DateTime(1985 + random.Next(0, 15), random.Next(1, 12), random.Next(1, 28));
+            suspectPersona.Birthday = new DateTime(1985 + random.Next(0, 15), random.Next(1, 13), random.Next(1, 29));
             
             ELicenseState[] possibleStates = { ELicenseState.None, ELicenseState.Suspended, ELicenseState.Expired, ELicenseState.Valid };
             suspectPersona.ELicenseState = possibleStates[random.Next(possibleStates.Length)];
@@ -143,7 +143,11 @@ namespace LAcallouts.Callouts
         {
             base.Process();
             
-            if (!_suspect.Exists()) return;
+            if (!_suspect.Exists())
+            {
+                End();
+                return;
+            }
 
             if (!_pursuitCreated && _suspect.DistanceTo(Game.LocalPlayer.Character.Position) < 15f)
             {

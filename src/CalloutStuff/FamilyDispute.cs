@@ -141,7 +141,7 @@ namespace LAcallouts.Callouts
                 if (_sceneBlip.Exists())
                 {
                     _sceneBlip.Color = Color.Yellow;
-                    _sceneBlip.Alpha = 120f;
+                    _sceneBlip.Alpha = 0.47f;
                     _sceneBlip.Name = "Family Dispute";
                 }
 
@@ -187,7 +187,10 @@ namespace LAcallouts.Callouts
                 return;
 
             if (!_suspect.Exists())
+            {
+                SafeEnd();
                 return;
+            }
 
             float dist = Game.LocalPlayer.Character.Position.DistanceTo(_scenePos);
             if (dist < 20f)
@@ -214,7 +217,10 @@ namespace LAcallouts.Callouts
                 return;
 
             if (!_suspect.Exists())
+            {
+                SafeEnd();
                 return;
+            }
 
             float dist = Game.LocalPlayer.Character.Position.DistanceTo(_suspect.Position);
             if (dist > 12f)
@@ -271,7 +277,10 @@ namespace LAcallouts.Callouts
                 return;
 
             if (!_suspect.Exists())
+            {
+                SafeEnd();
                 return;
+            }
 
             if (_suspect.IsDead)
             {

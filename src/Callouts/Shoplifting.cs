@@ -86,7 +86,7 @@ namespace LAcallouts.Callouts
             fakePersona.Forename = rName;
             fakePersona.Surname = rLastName;
             fakePersona.Gender = _suspect.IsFemale ? Gender.Female : Gender.Male;
-            fakePersona.Birthday = new DateTime(1988 + random.Next(0, 10), random.Next(1, 12), random.Next(1, 28));
+            fakePersona.Birthday = new DateTime(1988 + random.Next(0, 10), random.Next(1, 13), random.Next(1, 29));
 
             ELicenseState[] possibleLicenseStates = {
                 ELicenseState.Valid,
@@ -118,7 +118,11 @@ namespace LAcallouts.Callouts
         {
             base.Process();
 
-            if (!_suspect.Exists()) return;
+            if (!_suspect.Exists())
+            {
+                End();
+                return;
+            }
 
             if (!_hasArrived && Game.LocalPlayer.Character.DistanceTo(_suspect) < 15.0f)
             {

@@ -134,7 +134,7 @@ namespace LAcallouts.Callouts
                 p.Forename  = _suspectName.Split(' ')[0];
                 p.Surname   = _suspectName.Split(' ')[1];
                 p.Gender    = Gender.Male;
-                p.Birthday  = new DateTime(1985 + rnd.Next(0, 18), rnd.Next(1, 12), rnd.Next(1, 28));
+                p.Birthday  = new DateTime(1985 + rnd.Next(0, 18), rnd.Next(1, 13), rnd.Next(1, 29));
                 p.TimesStopped = rnd.Next(2, 9);
                 p.Wanted    = rnd.Next(0, 100) < 35;
                 p.Citations = rnd.Next(1, 5);
@@ -147,7 +147,7 @@ namespace LAcallouts.Callouts
             _sceneBlip = new Blip(_scenePos, 25f)
             {
                 Color = System.Drawing.Color.Red,
-                Alpha = 130f,
+                Alpha = 0.51f,
                 Name  = "Silent Alarm in Progress"
             };
 

@@ -96,6 +96,25 @@ namespace LAcallouts.Tests
             Assert.Contains("Shoplifting call cleared. Code 4.\n[host] callout ended: Shoplifting", arrival);
         }
 
+        // A suspect that despawns or is deleted ends the callout, rather than leaving it running for good.
+        [Theory]
+        [InlineData("Shoplifting")]
+        [InlineData("Arrest Warrant Service")]
+        [InlineData("Wanted Person Search")]
+        [InlineData("Family Dispute")]
+        public void ACalloutWhoseSuspectIsGoneEnds(string callout)
+        {
+            HostSession host = new HostSession();
+            host.Accept(callout);
+            foreach (Ped ped in host.Peds)
+            {
+                ped.Delete();
+            }
+
+            Assert.Contains("[host] callout ended: " + callout, host.Type("tick 160"));
+            Assert.Empty(host.Blips);
+        }
+
         [Fact]
         public void SilentAlarmSuspectShotDownEndsTheCallFiveSecondsLater()
         {

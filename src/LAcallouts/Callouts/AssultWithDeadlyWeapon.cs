@@ -208,8 +208,8 @@ namespace LAcallouts.Callouts
                 var persona = LSPD_First_Response.Engine.Scripting.Entities.Persona.FromExistingPed(_suspect);
                 persona.Forename = _suspectName.Split(' ')[0];
                 persona.Surname = _suspectName.Split(' ')[1];
-                persona.Gender = Gender.Male;
-                persona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 12), rnd.Next(1, 28));
+                persona.Gender = _suspect.IsFemale ? Gender.Female : Gender.Male;
+                persona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 13), rnd.Next(1, 29));
                 persona.TimesStopped = rnd.Next(2, 8);
                 persona.Wanted = rnd.Next(0, 100) < 30;
                 persona.Citations = rnd.Next(1, 5);
@@ -224,7 +224,7 @@ namespace LAcallouts.Callouts
 
             _sceneBlip = new Blip(_scenePos, 20f);
             _sceneBlip.Color = Color.Red;
-            _sceneBlip.Alpha = 130f;
+            _sceneBlip.Alpha = 0.51f;
             _sceneBlip.Name = "Assault in Progress";
 
             Game.DisplayNotification("3dtextures", "mpgroundlogo_cops",

@@ -56,18 +56,18 @@ namespace LAcallouts.Callouts
             string[] surnames = new[] { "Johnson", "Williams", "Davis", "Jackson", "Thompson", "Miller", "Wilson", "Moore", "Taylor", "Anderson", "Thomas", "Jackson", "White", "Harris", "Martin", "Thompson", "Garcia", "Martinez", "Robinson", "Clark", "Rodriguez", "Lewis", "Lee", "Walker", "Hall", "Allen", "Young", "Hernandez", "King", "Wright", "Lopez", "Hill", "Scott", "Green", "Adams", "Nelson", "Carter", "Roberts", "Phillips", "Campbell", "Parker", "Evans", "Edwards", "Collins", "Reeves", "Stewart", "Morris", "Rogers", "Cook", "Morgan", "Peterson", "Cooper", "Reed", "Bell", "Gomez", "Murray", "Freeman", "Wells", "Webb", "Simpson", "Stevens", "Tucker", "Porter", "Hunter", "Hicks", "Crawford", "Henry", "Boyd", "Mason", "Moreno", "Kennedy", "Warren", "Dixon", "Ramos", "Reeves", "Burns", "Gordon", "Shaw", "Holmes", "Rice", "Robertson", "Hunt", "Black", "Daniels", "Palmer", "Mills", "Nicholson", "Grant", "Knight" };
 
             Random rnd = new Random();
-            string firstName = firstNames[rnd.Next(firstNames.Length)];
-            string surname = surnames[rnd.Next(surnames.Length)];
 
             foreach (Ped p in new[] { _suspect1, _suspect2 })
             {
+                string firstName = firstNames[rnd.Next(firstNames.Length)];
+                string surname = surnames[rnd.Next(surnames.Length)];
                 LSPD_First_Response.Engine.Scripting.Entities.Persona persona =
                     LSPD_First_Response.Engine.Scripting.Entities.Persona.FromExistingPed(p);
 
                 persona.Forename = firstName;
                 persona.Surname = surname;
                 persona.Gender = LSPD_First_Response.Gender.Male;
-                persona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 12), rnd.Next(1, 28));
+                persona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 13), rnd.Next(1, 29));
 
                 LSPD_First_Response.Engine.Scripting.Entities.ELicenseState[] incidentOptions =
                     new[]

@@ -126,7 +126,7 @@ namespace LAcallouts.Callouts
                 savedPersona.Surname  = last;
                 savedPersona.Gender = isFemale ? Gender.Female : Gender.Male;
                 savedPersona.Birthday = new DateTime(
-                    1975 + rand.Next(0, 25), rand.Next(1, 12), rand.Next(1, 28));
+                    1975 + rand.Next(0, 25), rand.Next(1, 13), rand.Next(1, 29));
 
                 savedPersona.TimesStopped = rand.Next(1, 6);
                 savedPersona.Wanted = rand.Next(0, 100) < 20;

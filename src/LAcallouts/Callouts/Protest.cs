@@ -136,7 +136,7 @@ namespace LAcallouts.Callouts
             _areaBlip = new Blip(_scenePos, 20f)
             {
                 Color = Color.Orange,
-                Alpha = 130f,
+                Alpha = 0.51f,
                 Name = "Protest"
             };
 
@@ -155,6 +155,7 @@ namespace LAcallouts.Callouts
             while(spawned < CROWD_SIZE)
             {
                 GameFiber.Yield();
+                if(_endTriggered) return;
                 string modelName = PROTESTER_MODELS[rng.Next(PROTESTER_MODELS.Length)];
                 Model pedModel = new Model(modelName);
                 if(!pedModel.IsValid)
@@ -197,6 +198,7 @@ namespace LAcallouts.Callouts
                 for(int i = 0; i < OFFICER_COUNT; i++)
                 {
                     GameFiber.Yield();
+                    if(_endTriggered) return;
                     float angle = ((float)i / OFFICER_COUNT) * 360f;
                     float rad = angle * (float)Math.PI / 180f;
                     Vector3 pos = new Vector3(
@@ -233,6 +235,7 @@ namespace LAcallouts.Callouts
 
                     Ped officer = new Ped(m, pos.Around(2f), angle + 180f);
                     if(!officer.Exists()) { m.Dismiss(); continue; }
+                    officer.IsPersistent = true;
                     _officers.Add(officer);
                     m.Dismiss();
                 }
@@ -326,12 +329,13 @@ namespace LAcallouts.Callouts
                 _rioters.Add(p);
             }
 
+            int next = 0;
             foreach(Ped o in _officers)
             {
                 if(o == null || !o.Exists() || o.IsDead) continue;
                 o.BlockPermanentEvents = false;
-                foreach(Ped r in _rioters)
-                    if(r != null && r.Exists()) o.Tasks.FightAgainst(r);
+                Ped r = _rioters.Count > 0 ? _rioters[next++ % _rioters.Count] : null;
+                if(r != null && r.Exists()) o.Tasks.FightAgainst(r);
             }
 
             Functions.PlayScannerAudio("Protest_LA");
@@ -344,8 +348,8 @@ namespace LAcallouts.Callouts
             Game.DisplayHelp("~r~Riot!~w~ Arrest rioters and neutralize Molotov throwers.");
             foreach(Ped r in _rioters.ToList())
             {
-                if(r == null || !r.Exists()) continue;
-                if(r.IsDead || Functions.IsPedArrested(r))
+                if(r == null) continue;
+                if(!r.Exists() || r.IsDead || Functions.IsPedArrested(r))
                 {
                     _dealt++;
                     _rioters.Remove(r);
@@ -375,6 +379,7 @@ namespace LAcallouts.Callouts
 
         public override void End()
         {
+            _endTriggered = true;
             if(_areaBlip != null && _areaBlip.Exists()) _areaBlip.Delete();
             foreach(Blip b in _blips) if(b != null && b.Exists()) b.Delete();
             foreach(Ped p in _crowd)   if(p != null && p.Exists()) p.Delete();

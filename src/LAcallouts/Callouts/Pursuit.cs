@@ -82,7 +82,7 @@ namespace LAcallouts.Callouts
             persona.Forename = fname;
             persona.Surname = lname;
             persona.Gender = _suspect.IsFemale ? LSPD_First_Response.Gender.Female : LSPD_First_Response.Gender.Male;
-            persona.Birthday = new DateTime(1988 + rand.Next(0, 10), rand.Next(1, 12), rand.Next(1, 28));
+            persona.Birthday = new DateTime(1988 + rand.Next(0, 10), rand.Next(1, 13), rand.Next(1, 29));
             var states = new[] {
                 LSPD_First_Response.Engine.Scripting.Entities.ELicenseState.Valid,
                 LSPD_First_Response.Engine.Scripting.Entities.ELicenseState.Suspended,

@@ -14,6 +14,7 @@ namespace LAcallouts.Callouts
         private Vector3 _suspectSpawnPos;
         private Ped _suspect;
         private Blip _searchAreaBlip;
+        private Blip _suspectBlip;
         private bool _suspectSpawned = false;
         private bool _suspectAggro = false;
         private static readonly Random _rand = new Random();
@@ -82,7 +83,11 @@ namespace LAcallouts.Callouts
                 }
             }
 
-            if (_suspect == null || !_suspect.Exists()) return;
+            if (_suspect == null || !_suspect.Exists())
+            {
+                if (_suspectSpawned) End();
+                return;
+            }
 
             float dist = Game.LocalPlayer.Character.DistanceTo(_suspect);
 
@@ -95,8 +100,8 @@ namespace LAcallouts.Callouts
                 if (_searchAreaBlip != null && _searchAreaBlip.Exists())
                     _searchAreaBlip.Delete();
 
-                Blip susBlip = _suspect.AttachBlip();
-                susBlip.Color = System.Drawing.Color.Red;
+                _suspectBlip = _suspect.AttachBlip();
+                _suspectBlip.Color = System.Drawing.Color.Red;
 
                 Game.DisplayNotification("~r~Suspect found!~s~ He is attacking!");
             }
@@ -175,7 +180,7 @@ namespace LAcallouts.Callouts
                 savedPersona.Forename = ranFirstName;
                 savedPersona.Surname = ranLastName;
                 savedPersona.Gender = Gender.Male;
-                savedPersona.Birthday = new DateTime(1988 + rand.Next(0, 10), rand.Next(1, 12), rand.Next(1, 28));
+                savedPersona.Birthday = new DateTime(1988 + rand.Next(0, 10), rand.Next(1, 13), rand.Next(1, 29));
                 ELicenseState[] licenseStates = new ELicenseState[]
                 {
                     ELicenseState.None,
@@ -194,13 +199,14 @@ namespace LAcallouts.Callouts
         {
             _searchAreaBlip = new Blip(_suspectSpawnPos, 60f);
             _searchAreaBlip.Color = System.Drawing.Color.Orange;
-            _searchAreaBlip.Alpha = 120f;
+            _searchAreaBlip.Alpha = 0.47f;
         }
 
         public override void End()
         {
             if (_suspect != null && _suspect.Exists()) _suspect.Dismiss();
             if (_searchAreaBlip != null && _searchAreaBlip.Exists()) _searchAreaBlip.Delete();
+            if (_suspectBlip != null && _suspectBlip.Exists()) _suspectBlip.Delete();
 
             Functions.PlayScannerAudio("Code4_LA");
             base.End();

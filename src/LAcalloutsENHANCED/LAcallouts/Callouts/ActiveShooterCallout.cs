@@ -53,7 +53,7 @@ namespace LAcallouts.Callouts
             suspectPersona.Forename = randomName;
             suspectPersona.Surname = randomSurname;
             suspectPersona.Gender = Gender.Male;
-            suspectPersona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 12), rnd.Next(1, 28));
+            suspectPersona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 13), rnd.Next(1, 29));
             ELicenseState[] licenseStates = { ELicenseState.None, ELicenseState.Suspended, ELicenseState.Expired, ELicenseState.Valid };
             suspectPersona.ELicenseState = licenseStates[rnd.Next(licenseStates.Length)];
             suspectPersona.TimesStopped = rnd.Next(4, 9);

@@ -63,7 +63,7 @@ namespace LAcallouts.Callouts
             driverPersona.Forename = forename;
             driverPersona.Surname = surname;
             driverPersona.Gender = _driver.IsFemale ? Gender.Female : Gender.Male;
-            driverPersona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 12), rnd.Next(1, 28));
+            driverPersona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 13), rnd.Next(1, 29));
             ELicenseState[] licenseStates = { ELicenseState.None, ELicenseState.Suspended, ELicenseState.Expired, ELicenseState.Valid };
             driverPersona.ELicenseState = licenseStates[rnd.Next(licenseStates.Length)];
             driverPersona.TimesStopped = rnd.Next(4, 9);
@@ -87,7 +87,10 @@ namespace LAcallouts.Callouts
             base.Process();
 
             if (_targetVehicle == null || !_targetVehicle.Exists() || _driver == null || !_driver.Exists())
+            {
+                End();
                 return;
+            }
 
             if (!_isPursuitStarted)
             {

@@ -15,6 +15,7 @@ namespace LAcallouts.Callouts
         private Ped _suspect;
         private Vector3 _spawnPoint;
         private Blip _areaBlip;
+        private Blip _suspectBlip;
         private string _suspectName;
         private string _clothingDescription;
         private bool _isIdentified = false;
@@ -62,7 +63,7 @@ namespace LAcallouts.Callouts
             suspectPersona.Forename = forename;
             suspectPersona.Surname = surname;
             suspectPersona.Gender = _suspect.IsFemale ? Gender.Female : Gender.Male;
-            suspectPersona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 12), rnd.Next(1, 28));
+            suspectPersona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 13), rnd.Next(1, 29));
             ELicenseState[] licenseStates = { ELicenseState.None, ELicenseState.Suspended, ELicenseState.Expired, ELicenseState.Valid };
             suspectPersona.ELicenseState = licenseStates[rnd.Next(licenseStates.Length)];
             suspectPersona.TimesStopped = rnd.Next(4, 9);
@@ -95,7 +96,11 @@ namespace LAcallouts.Callouts
         {
             base.Process();
 
-            if (_suspect == null || !_suspect.Exists()) return;
+            if (_suspect == null || !_suspect.Exists())
+            {
+                End();
+                return;
+            }
 
             if (!_isIdentified)
             {
@@ -104,9 +109,9 @@ namespace LAcallouts.Callouts
                     _isIdentified = true;
                     if (_areaBlip != null && _areaBlip.Exists()) _areaBlip.Delete();
 
-                    Blip suspectBlip = _suspect.AttachBlip();
-                    suspectBlip.Color = Color.Red;
-                    suspectBlip.Scale = 0.7f;
+                    _suspectBlip = _suspect.AttachBlip();
+                    _suspectBlip.Color = Color.Red;
+                    _suspectBlip.Scale = 0.7f;
 
                     Game.DisplaySubtitle($"~r~Suspect identified!~s~ Arrest ~b~{_suspectName}~s~.", 5000);
 
@@ -135,6 +140,7 @@ namespace LAcallouts.Callouts
         {
             if (_suspect != null && _suspect.Exists()) _suspect.Dismiss();
             if (_areaBlip != null && _areaBlip.Exists()) _areaBlip.Delete();
+            if (_suspectBlip != null && _suspectBlip.Exists()) _suspectBlip.Delete();
             
             Functions.PlayScannerAudio("Code4_LA");
             Game.DisplayNotification($"~b~Dispatch:~s~ Search for {_suspectName} completed. Code 4.");
