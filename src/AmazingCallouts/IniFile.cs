@@ -26,7 +26,7 @@ namespace AmazingCallouts
         public string IniReadValue(string Section, string Key)
         {
             StringBuilder stringBuilder = new StringBuilder(255);
-            int privateProfileString = GetPrivateProfileString(Section, Key, "", stringBuilder, 255, this.path);
+            GetPrivateProfileString(Section, Key, "", stringBuilder, 255, this.path);
             return stringBuilder.ToString();
         }
     }

@@ -84,7 +84,7 @@ namespace LAcallouts.Callouts
             _suspectBlip = _suspect.AttachBlip();
             _suspectBlip.IsFriendly = false;
             _suspectBlip.Scale = 0.8f;
-            _suspectBlip.Color = System.Drawing.Color.Red;
+            _suspectBlip.Color = Color.Red;
             
             Functions.PlayScannerAudio("Active_Shooter_02_LA");
             Game.DisplayNotification("~r~Dispatch:~s~ Active shooter reported! Suspect is extremely aggressive and highly skilled. Use extreme caution!");

@@ -5,7 +5,6 @@ using LSPD_First_Response.Mod.API;
 using LSPD_First_Response.Mod.Callouts;
 using Rage;
 using System.Drawing;
-using System.Threading;
 
 namespace LAcallouts.Callouts
 {
@@ -161,7 +160,7 @@ namespace LAcallouts.Callouts
             _scenarioType = roll < 50 ? 0 : roll < 80 ? 1 : 2;
 
             // Spawn victim
-            _victim = new Ped(VICTIM_MODELS[rnd.Next(VICTIM_MODELS.Length)], _scenePos, (float)rnd.Next(360));
+            _victim = new Ped(VICTIM_MODELS[rnd.Next(VICTIM_MODELS.Length)], _scenePos, rnd.Next(360));
             if (_victim != null && _victim.Exists())
             {
                 _victim.IsPersistent = true;
@@ -172,7 +171,7 @@ namespace LAcallouts.Callouts
             }
 
             // Spawn witness nearby
-            _witness = new Ped(VICTIM_MODELS[rnd.Next(VICTIM_MODELS.Length)], _scenePos.Around(5f), (float)rnd.Next(360));
+            _witness = new Ped(VICTIM_MODELS[rnd.Next(VICTIM_MODELS.Length)], _scenePos.Around(5f), rnd.Next(360));
             if (_witness != null && _witness.Exists())
             {
                 _witness.IsPersistent = true;
@@ -182,7 +181,7 @@ namespace LAcallouts.Callouts
 
             // Spawn suspect
             Vector3 spawnPos = _scenePos.Around(4f);
-            _suspect = new Ped(SUSPECT_MODELS[rnd.Next(SUSPECT_MODELS.Length)], spawnPos, (float)rnd.Next(360));
+            _suspect = new Ped(SUSPECT_MODELS[rnd.Next(SUSPECT_MODELS.Length)], spawnPos, rnd.Next(360));
             if (_suspect == null || !_suspect.Exists()) return false;
 
             _suspect.IsPersistent = true;
@@ -205,7 +204,7 @@ namespace LAcallouts.Callouts
             // Set persona
             try
             {
-                var persona = LSPD_First_Response.Engine.Scripting.Entities.Persona.FromExistingPed(_suspect);
+                var persona = Persona.FromExistingPed(_suspect);
                 persona.Forename = _suspectName.Split(' ')[0];
                 persona.Surname = _suspectName.Split(' ')[1];
                 persona.Gender = _suspect.IsFemale ? Gender.Female : Gender.Male;
@@ -375,11 +374,11 @@ namespace LAcallouts.Callouts
             _endTriggered = true;
 
             Functions.PlayScannerAudio("Code4_LA");
-            GameFiber.StartNew(new ThreadStart(delegate
+            GameFiber.StartNew(delegate
             {
                 GameFiber.Sleep(5000);
                 End();
-            }));
+            });
         }
 
         public override void End()

@@ -61,21 +61,20 @@ namespace LAcallouts.Callouts
             {
                 string firstName = firstNames[rnd.Next(firstNames.Length)];
                 string surname = surnames[rnd.Next(surnames.Length)];
-                LSPD_First_Response.Engine.Scripting.Entities.Persona persona =
-                    LSPD_First_Response.Engine.Scripting.Entities.Persona.FromExistingPed(p);
+                Persona persona = Persona.FromExistingPed(p);
 
                 persona.Forename = firstName;
                 persona.Surname = surname;
                 persona.Gender = LSPD_First_Response.Gender.Male;
                 persona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 13), rnd.Next(1, 29));
 
-                LSPD_First_Response.Engine.Scripting.Entities.ELicenseState[] incidentOptions =
+                ELicenseState[] incidentOptions =
                     new[]
                     {
-                        LSPD_First_Response.Engine.Scripting.Entities.ELicenseState.None,
-                        LSPD_First_Response.Engine.Scripting.Entities.ELicenseState.Suspended,
-                        LSPD_First_Response.Engine.Scripting.Entities.ELicenseState.Expired,
-                        LSPD_First_Response.Engine.Scripting.Entities.ELicenseState.Valid
+                        ELicenseState.None,
+                        ELicenseState.Suspended,
+                        ELicenseState.Expired,
+                        ELicenseState.Valid
                     };
                 persona.ELicenseState = incidentOptions[rnd.Next(incidentOptions.Length)];
 

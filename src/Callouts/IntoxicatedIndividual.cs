@@ -119,8 +119,7 @@ namespace LAcallouts.Callouts
                     : _maleFirstNames[rand.Next(_maleFirstNames.Length)];
                 string last = _lastNames[rand.Next(_lastNames.Length)];
 
-                LSPD_First_Response.Engine.Scripting.Entities.Persona savedPersona =
-                    LSPD_First_Response.Engine.Scripting.Entities.Persona.FromExistingPed(_suspect);
+                Persona savedPersona = Persona.FromExistingPed(_suspect);
 
                 savedPersona.Forename = first;
                 savedPersona.Surname  = last;

@@ -57,7 +57,7 @@ namespace LAcallouts.Callouts
             p.Wanted = rng.Next(0, 100) < wantedChance;
             p.Citations = rng.Next(2, 6);
 
-            LSPD_First_Response.Mod.API.Functions.SetPersonaForPed(ped, p);
+            Functions.SetPersonaForPed(ped, p);
         }
     }
 

@@ -67,7 +67,7 @@ namespace LAcallouts.Callouts
         {
             string[] vehs = { "BUCCANEER", "VOODOO2", "GRANGER", "CAVALCADE" };
             Random rand = new Random();
-            _suspectVehicle = new Vehicle((Model)vehs[rand.Next(vehs.Length)], _spawnPoint);
+            _suspectVehicle = new Vehicle(vehs[rand.Next(vehs.Length)], _spawnPoint);
             _suspectVehicle.IsPersistent = true;
 
             _suspect = new Ped(_spawnPoint);
