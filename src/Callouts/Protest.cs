@@ -130,7 +130,7 @@ namespace LAcallouts.Callouts
         {
             base.OnCalloutAccepted();
             Random rng = new Random();
-            _escalationTimer = 60f + (float)rng.NextDouble() * 90f;
+            _escalationTimer = ESCALATION_MIN + (float)rng.NextDouble() * (ESCALATION_MAX - ESCALATION_MIN);
             _chantTimer = 10f;
 
             _areaBlip = new Blip(_scenePos, 20f)
@@ -264,7 +264,7 @@ namespace LAcallouts.Callouts
         {
             Game.DisplayHelp("~b~Proceed to the protest location.");
             float dist = Game.LocalPlayer.Character.Position.DistanceTo(_scenePos);
-            if(dist < 40f && _crowdSpawned)
+            if(dist < ARRIVAL_DIST && _crowdSpawned)
             {
                 _phase = Phase.Monitoring;
                 SpawnOfficers();
@@ -285,7 +285,7 @@ namespace LAcallouts.Callouts
                 _chantTimer = 12f;
             }
 
-            if(Game.LocalPlayer.Character.Position.DistanceTo(_scenePos) > 50f)
+            if(Game.LocalPlayer.Character.Position.DistanceTo(_scenePos) > MONITOR_DIST)
                 Game.DisplaySubtitle("~r~Warning:~w~ Stay closer to the crowd!", 1500);
 
             if(!_escalationTriggered)
