@@ -68,7 +68,7 @@ namespace LAcallouts.Callouts
                 persona.Gender = LSPD_First_Response.Gender.Male;
                 persona.Birthday = new DateTime(1988 + rnd.Next(0, 10), rnd.Next(1, 13), rnd.Next(1, 29));
 
-                ELicenseState[] incidentOptions =
+                ELicenseState[] licenseStates =
                     new[]
                     {
                         ELicenseState.None,
@@ -76,7 +76,7 @@ namespace LAcallouts.Callouts
                         ELicenseState.Expired,
                         ELicenseState.Valid
                     };
-                persona.ELicenseState = incidentOptions[rnd.Next(incidentOptions.Length)];
+                persona.ELicenseState = licenseStates[rnd.Next(licenseStates.Length)];
 
                 persona.TimesStopped = rnd.Next(4, 11);
                 persona.Wanted = rnd.Next(0, 100) < 20;
@@ -111,10 +111,10 @@ namespace LAcallouts.Callouts
                 Game.DisplaySubtitle("~r~Suspect:~s~ LAPD! Blast 'em!", 4000);
             }
 
-            bool s1Dead = !_suspect1.Exists() || _suspect1.IsDead || Functions.IsPedArrested(_suspect1);
-            bool s2Dead = !_suspect2.Exists() || _suspect2.IsDead || Functions.IsPedArrested(_suspect2);
+            bool suspect1DealtWith = !_suspect1.Exists() || _suspect1.IsDead || Functions.IsPedArrested(_suspect1);
+            bool suspect2DealtWith = !_suspect2.Exists() || _suspect2.IsDead || Functions.IsPedArrested(_suspect2);
 
-            if (s1Dead && s2Dead)
+            if (suspect1DealtWith && suspect2DealtWith)
             {
                 End();
             }

@@ -22,7 +22,7 @@ namespace LAcallouts.Callouts
         private Vector3 _spawnpoint;
         private float _heading;
         private int _counter = 0;
-        private string _maleFemale = "sir";
+        private string _salutation = "sir";
         private float _bac = 0f;
         private bool _endTriggered = false;
 
@@ -104,7 +104,7 @@ namespace LAcallouts.Callouts
             _suspect.IsPersistent = true;
             _suspect.BlockPermanentEvents = true;
 
-            _maleFemale = isFemale ? "ma'am" : "sir";
+            _salutation = isFemale ? "ma'am" : "sir";
 
             // Blip + route - the player drives to the scene.
             _suspectBlip = _suspect.AttachBlip();
@@ -119,17 +119,17 @@ namespace LAcallouts.Callouts
                     : _maleFirstNames[rand.Next(_maleFirstNames.Length)];
                 string last = _lastNames[rand.Next(_lastNames.Length)];
 
-                Persona savedPersona = Persona.FromExistingPed(_suspect);
+                Persona suspectPersona = Persona.FromExistingPed(_suspect);
 
-                savedPersona.Forename = first;
-                savedPersona.Surname  = last;
-                savedPersona.Gender = isFemale ? Gender.Female : Gender.Male;
-                savedPersona.Birthday = new DateTime(
+                suspectPersona.Forename = first;
+                suspectPersona.Surname  = last;
+                suspectPersona.Gender = isFemale ? Gender.Female : Gender.Male;
+                suspectPersona.Birthday = new DateTime(
                     1975 + rand.Next(0, 25), rand.Next(1, 13), rand.Next(1, 29));
 
-                savedPersona.TimesStopped = rand.Next(1, 6);
-                savedPersona.Wanted = rand.Next(0, 100) < 20;
-                savedPersona.Citations = rand.Next(0, 5);
+                suspectPersona.TimesStopped = rand.Next(1, 6);
+                suspectPersona.Wanted = rand.Next(0, 100) < 20;
+                suspectPersona.Citations = rand.Next(0, 5);
                 ELicenseState[] licenseStates = new ELicenseState[]
                 {
                     ELicenseState.None,
@@ -137,8 +137,8 @@ namespace LAcallouts.Callouts
                     ELicenseState.Expired,
                     ELicenseState.Valid
                 };
-                savedPersona.ELicenseState = licenseStates[rand.Next(licenseStates.Length)];
-                Functions.SetPersonaForPed(_suspect, savedPersona);
+                suspectPersona.ELicenseState = licenseStates[rand.Next(licenseStates.Length)];
+                Functions.SetPersonaForPed(_suspect, suspectPersona);
             }
             catch (Exception e)
             {
@@ -208,7 +208,7 @@ namespace LAcallouts.Callouts
                     switch (_counter)
                     {
                         case 1:
-                            Game.DisplaySubtitle("~b~Officer:~w~ Excuse me " + _maleFemale + ", I need to speak with you.", 4000);
+                            Game.DisplaySubtitle("~b~Officer:~w~ Excuse me " + _salutation + ", I need to speak with you.", 4000);
                             break;
                         case 2:
                             Game.DisplaySubtitle("~y~Suspect:~w~ *hic* What? I ain't done nothin'...", 4000);
@@ -260,10 +260,10 @@ namespace LAcallouts.Callouts
                 Type bacType = null;
                 foreach (var t in prAssembly.GetTypes())
                 {
-                    var m = t.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
-                    foreach (var mm in m)
+                    var methods = t.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+                    foreach (var method in methods)
                     {
-                        if (mm.Name == "SetPedDrunk")
+                        if (method.Name == "SetPedDrunk")
                         {
                             bacType = t;
                             break;

@@ -45,19 +45,19 @@ namespace LAcallouts.Callouts
         {
             if (ped == null || !ped.Exists()) return;
             Random rng = new Random();
-            string fn = FirstNames[rng.Next(FirstNames.Length)];
-            string ln = LastNames[rng.Next(LastNames.Length)];
+            string firstName = FirstNames[rng.Next(FirstNames.Length)];
+            string lastName = LastNames[rng.Next(LastNames.Length)];
 
-            var p = LSPD_First_Response.Engine.Scripting.Entities.Persona.FromExistingPed(ped);
-            p.Forename = fn;
-            p.Surname = ln;
-            p.Birthday = new DateTime(1988 + rng.Next(0, 10), rng.Next(1, 13), rng.Next(1, 29));
-            p.ELicenseState = LicenseStates[rng.Next(LicenseStates.Length)];
-            p.TimesStopped = rng.Next(4, 9);
-            p.Wanted = rng.Next(0, 100) < wantedChance;
-            p.Citations = rng.Next(2, 6);
+            var persona = LSPD_First_Response.Engine.Scripting.Entities.Persona.FromExistingPed(ped);
+            persona.Forename = firstName;
+            persona.Surname = lastName;
+            persona.Birthday = new DateTime(1988 + rng.Next(0, 10), rng.Next(1, 13), rng.Next(1, 29));
+            persona.ELicenseState = LicenseStates[rng.Next(LicenseStates.Length)];
+            persona.TimesStopped = rng.Next(4, 9);
+            persona.Wanted = rng.Next(0, 100) < wantedChance;
+            persona.Citations = rng.Next(2, 6);
 
-            Functions.SetPersonaForPed(ped, p);
+            Functions.SetPersonaForPed(ped, persona);
         }
     }
 
@@ -206,9 +206,9 @@ namespace LAcallouts.Callouts
                         _scenePos.Y + 25f * (float)Math.Sin(rad),
                         _scenePos.Z
                     );
-                    float gz;
-                    NativeFunction.Natives.GET_GROUND_Z_FOR_3D_COORD(pos.X, pos.Y, pos.Z, out gz, false);
-                    pos = new Vector3(pos.X, pos.Y, gz);
+                    float groundZ;
+                    NativeFunction.Natives.GET_GROUND_Z_FOR_3D_COORD(pos.X, pos.Y, pos.Z, out groundZ, false);
+                    pos = new Vector3(pos.X, pos.Y, groundZ);
 
                     // Spawn a police car for every second officer
                     if(i % 2 == 0)
@@ -228,16 +228,16 @@ namespace LAcallouts.Callouts
                         }
                     }
 
-                    Model m = new Model(officerModels[i]);
-                    if(!m.IsValid) { Game.LogTrivial("[Protest] Invalid cop model: " + officerModels[i]); continue; }
-                    m.LoadAndWait();
-                    if(!m.IsLoaded) { Game.LogTrivial("[Protest] Failed to load cop model: " + officerModels[i]); continue; }
+                    Model officerModel = new Model(officerModels[i]);
+                    if(!officerModel.IsValid) { Game.LogTrivial("[Protest] Invalid cop model: " + officerModels[i]); continue; }
+                    officerModel.LoadAndWait();
+                    if(!officerModel.IsLoaded) { Game.LogTrivial("[Protest] Failed to load cop model: " + officerModels[i]); continue; }
 
-                    Ped officer = new Ped(m, pos.Around(2f), angle + 180f);
-                    if(!officer.Exists()) { m.Dismiss(); continue; }
+                    Ped officer = new Ped(officerModel, pos.Around(2f), angle + 180f);
+                    if(!officer.Exists()) { officerModel.Dismiss(); continue; }
                     officer.IsPersistent = true;
                     _officers.Add(officer);
-                    m.Dismiss();
+                    officerModel.Dismiss();
                 }
 
                 GameFiber.Sleep(2000);

@@ -65,9 +65,9 @@ namespace LAcallouts.Callouts
 
         public override bool OnCalloutAccepted()
         {
-            string[] vehs = { "BUCCANEER", "VOODOO2", "GRANGER", "CAVALCADE" };
+            string[] vehicleModels = { "BUCCANEER", "VOODOO2", "GRANGER", "CAVALCADE" };
             Random rand = new Random();
-            _suspectVehicle = new Vehicle(vehs[rand.Next(vehs.Length)], _spawnPoint);
+            _suspectVehicle = new Vehicle(vehicleModels[rand.Next(vehicleModels.Length)], _spawnPoint);
             _suspectVehicle.IsPersistent = true;
 
             _suspect = new Ped(_spawnPoint);
@@ -75,12 +75,12 @@ namespace LAcallouts.Callouts
             _suspect.IsPersistent = true;
             _suspect.BlockPermanentEvents = true;
 
-            string fname = _firstNames[rand.Next(_firstNames.Length)];
-            string lname = _lastNames[rand.Next(_lastNames.Length)];
+            string firstName = _firstNames[rand.Next(_firstNames.Length)];
+            string lastName = _lastNames[rand.Next(_lastNames.Length)];
 
             var persona = LSPD_First_Response.Engine.Scripting.Entities.Persona.FromExistingPed(_suspect);
-            persona.Forename = fname;
-            persona.Surname = lname;
+            persona.Forename = firstName;
+            persona.Surname = lastName;
             persona.Gender = _suspect.IsFemale ? LSPD_First_Response.Gender.Female : LSPD_First_Response.Gender.Male;
             persona.Birthday = new DateTime(1988 + rand.Next(0, 10), rand.Next(1, 13), rand.Next(1, 29));
             var states = new[] {

@@ -117,21 +117,21 @@ namespace LAcallouts.Callouts
             // Select random model
             string modelName = SUSPECT_MODELS[_rand.Next(SUSPECT_MODELS.Length)];
 
-            Model m = new Model(modelName);
-            m.Load();
+            Model model = new Model(modelName);
+            model.Load();
 
             // Wait for model to load (timeout 10s)
             int wait = 0;
             int timeout = 10000;
-            while (!m.IsLoaded && wait < timeout)
+            while (!model.IsLoaded && wait < timeout)
             {
                 GameFiber.Sleep(100);
                 wait += 100;
             }
 
-            if (!m.IsLoaded) return;
+            if (!model.IsLoaded) return;
 
-            _suspect = new Ped(m, _suspectSpawnPos, 0f);
+            _suspect = new Ped(model, _suspectSpawnPos, 0f);
 
             if (_suspect == null || !_suspect.Exists()) return;
 
@@ -173,14 +173,14 @@ namespace LAcallouts.Callouts
      "Palmer", "Mills", "Nicholson", "Grant", "Knight"
             };
                 Random rand = new Random();
-                string ranFirstName = firstNames[rand.Next(firstNames.Length)];
-                string ranLastName = lastNames[rand.Next(lastNames.Length)];
+                string firstName = firstNames[rand.Next(firstNames.Length)];
+                string lastName = lastNames[rand.Next(lastNames.Length)];
 
-                Persona savedPersona = Persona.FromExistingPed(_suspect);
-                savedPersona.Forename = ranFirstName;
-                savedPersona.Surname = ranLastName;
-                savedPersona.Gender = Gender.Male;
-                savedPersona.Birthday = new DateTime(1988 + rand.Next(0, 10), rand.Next(1, 13), rand.Next(1, 29));
+                Persona suspectPersona = Persona.FromExistingPed(_suspect);
+                suspectPersona.Forename = firstName;
+                suspectPersona.Surname = lastName;
+                suspectPersona.Gender = Gender.Male;
+                suspectPersona.Birthday = new DateTime(1988 + rand.Next(0, 10), rand.Next(1, 13), rand.Next(1, 29));
                 ELicenseState[] licenseStates = new ELicenseState[]
                 {
                     ELicenseState.None,
@@ -188,11 +188,11 @@ namespace LAcallouts.Callouts
                     ELicenseState.Expired,
                     ELicenseState.Valid
                 };
-                savedPersona.ELicenseState = licenseStates[rand.Next(licenseStates.Length)];
-                savedPersona.TimesStopped = rand.Next(4, 9);
-                savedPersona.Wanted = rand.Next(0, 100) < 50;
-                savedPersona.Citations = rand.Next(2, 6);
-                Functions.SetPersonaForPed(_suspect, savedPersona);
+                suspectPersona.ELicenseState = licenseStates[rand.Next(licenseStates.Length)];
+                suspectPersona.TimesStopped = rand.Next(4, 9);
+                suspectPersona.Wanted = rand.Next(0, 100) < 50;
+                suspectPersona.Citations = rand.Next(2, 6);
+                Functions.SetPersonaForPed(_suspect, suspectPersona);
         }
 
         private void ShowSearchArea()

@@ -58,8 +58,8 @@ namespace LAcallouts.Callouts
 
         public override bool OnBeforeCalloutDisplayed()
         {
-            Random _randomizer = new Random();
-            _spawnPoint = _shopLocations[_randomizer.Next(_shopLocations.Count)];
+            Random random = new Random();
+            _spawnPoint = _shopLocations[random.Next(_shopLocations.Count)];
 
             ShowCalloutAreaBlipBeforeAccepting(_spawnPoint, 15f);
             AddMinimumDistanceCheck(10f, _spawnPoint);
@@ -79,14 +79,14 @@ namespace LAcallouts.Callouts
             _suspect.IsPersistent = true;
             _suspect.BlockPermanentEvents = true;
 
-            string rName = _firstNames[random.Next(_firstNames.Length)];
-            string rLastName = _lastNames[random.Next(_lastNames.Length)];
+            string firstName = _firstNames[random.Next(_firstNames.Length)];
+            string lastName = _lastNames[random.Next(_lastNames.Length)];
 
-            Persona fakePersona = Persona.FromExistingPed(_suspect);
-            fakePersona.Forename = rName;
-            fakePersona.Surname = rLastName;
-            fakePersona.Gender = _suspect.IsFemale ? Gender.Female : Gender.Male;
-            fakePersona.Birthday = new DateTime(1988 + random.Next(0, 10), random.Next(1, 13), random.Next(1, 29));
+            Persona suspectPersona = Persona.FromExistingPed(_suspect);
+            suspectPersona.Forename = firstName;
+            suspectPersona.Surname = lastName;
+            suspectPersona.Gender = _suspect.IsFemale ? Gender.Female : Gender.Male;
+            suspectPersona.Birthday = new DateTime(1988 + random.Next(0, 10), random.Next(1, 13), random.Next(1, 29));
 
             ELicenseState[] possibleLicenseStates = {
                 ELicenseState.Valid,
@@ -95,12 +95,12 @@ namespace LAcallouts.Callouts
                 ELicenseState.Unlicensed
             };
 
-            fakePersona.ELicenseState = possibleLicenseStates[random.Next(possibleLicenseStates.Length)];
-            fakePersona.TimesStopped = random.Next(4, 9);
-            fakePersona.Wanted = random.Next(0, 100) < 15;
-            fakePersona.Citations = random.Next(2, 6);
+            suspectPersona.ELicenseState = possibleLicenseStates[random.Next(possibleLicenseStates.Length)];
+            suspectPersona.TimesStopped = random.Next(4, 9);
+            suspectPersona.Wanted = random.Next(0, 100) < 15;
+            suspectPersona.Citations = random.Next(2, 6);
 
-            Functions.SetPersonaForPed(_suspect, fakePersona);
+            Functions.SetPersonaForPed(_suspect, suspectPersona);
 
             _suspect.Tasks.PlayAnimation("amb@world_human_prostitute@low_end@idle_a", "idle_a", 1.5f, AnimationFlags.Loop);
 
@@ -134,7 +134,7 @@ namespace LAcallouts.Callouts
                 Random rand = new Random();
                 int decision = rand.Next(0, 100);
 
-                // 1. Select Decision (if 0-59 suspect decides to flee - 60% chance)
+                // Select decision (if 0-59 suspect decides to flee - 60% chance)
                 if (decision < 60)
                 {
                     _isPursuitStarted = true;

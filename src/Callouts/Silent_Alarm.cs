@@ -130,17 +130,17 @@ namespace LAcallouts.Callouts
 
             try
             {
-                var p = Persona.FromExistingPed(_suspect);
-                p.Forename  = _suspectName.Split(' ')[0];
-                p.Surname   = _suspectName.Split(' ')[1];
-                p.Gender    = Gender.Male;
-                p.Birthday  = new DateTime(1985 + rnd.Next(0, 18), rnd.Next(1, 13), rnd.Next(1, 29));
-                p.TimesStopped = rnd.Next(2, 9);
-                p.Wanted    = rnd.Next(0, 100) < 35;
-                p.Citations = rnd.Next(1, 5);
+                var persona = Persona.FromExistingPed(_suspect);
+                persona.Forename  = _suspectName.Split(' ')[0];
+                persona.Surname   = _suspectName.Split(' ')[1];
+                persona.Gender    = Gender.Male;
+                persona.Birthday  = new DateTime(1985 + rnd.Next(0, 18), rnd.Next(1, 13), rnd.Next(1, 29));
+                persona.TimesStopped = rnd.Next(2, 9);
+                persona.Wanted    = rnd.Next(0, 100) < 35;
+                persona.Citations = rnd.Next(1, 5);
                 var states = new[] { ELicenseState.Valid, ELicenseState.Expired, ELicenseState.Suspended, ELicenseState.Unlicensed };
-                p.ELicenseState = states[rnd.Next(states.Length)];
-                Functions.SetPersonaForPed(_suspect, p);
+                persona.ELicenseState = states[rnd.Next(states.Length)];
+                Functions.SetPersonaForPed(_suspect, persona);
             }
             catch {}
 
